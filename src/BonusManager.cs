@@ -137,11 +137,15 @@ public class BonusManager : MonoBehaviour
     public void SetStreakBalance(int newStreak)
     {
         streakBalance = newStreak;
-        // Streaks at or past the table length use the last multiplier, 3; smaller streaks leave
-        // streakIndex unchanged.
+        // Streaks at or past the table length use the last multiplier, 3; smaller streaks use
+        // their own entry.
         if (streakBalance >= streakMultiplier.Length)
         {
             streakIndex = streakMultiplier.Length-1;
+        }
+        else
+        {
+            streakIndex = streakBalance;
         }
         hasSetStreakBalance = true;
     }

@@ -604,7 +604,6 @@ public class FirebaseManager : MonoBehaviour
                     gamesLost = (System.Convert.ToInt32(dictUser["gamesLost"]));
                     displayName = (string)(dictUser["displayName"]);
                     streakBalance = (System.Convert.ToInt32(dictUser["streakBalance"]));
-                    bonusManager.SetStreakBalance(streakBalance);
                     lastDailyBonusTime = (System.Convert.ToInt32(dictUser["lastDailyBonusTime"]));
 
                     System.DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
@@ -622,6 +621,7 @@ public class FirebaseManager : MonoBehaviour
                         }
                             shouldDisplayDailyBonus = true;
                     }
+                    bonusManager.SetStreakBalance(streakBalance);
 
                     if (isLinkedGuest)
                     {
@@ -806,7 +806,7 @@ public class FirebaseManager : MonoBehaviour
         displayName = FacebookManager.Instance.FirstName + " " + FacebookManager.Instance.LastName;
         FetchEverythingFromDB(isLinkedGuestUser);
 
-        return null;
+        yield return null;
     }
 
     public void SavePushNotificationTokenToDB(string pushNotificationToken)

@@ -17,7 +17,7 @@ public class HeaderStats : MonoBehaviour
     private int levelBalance;
     private float experienceMeterCurrentValue;
     private float experienceMeterFullValue;
-    private Animator experienceBarAnimator;
+    [SerializeField] Animator experienceBarAnimator;
 
     private bool experienceFull;
 

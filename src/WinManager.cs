@@ -434,70 +434,70 @@ public class WinManager : MonoBehaviour
 	private void CheckForCrazyLWin2(int cardIndex, bool[,] daubs)
 	{
 		int[] uno = new int[2];
-		if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			ProcessWinCondition();
 			return;
 		}
-		else if (!daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (!daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 4;
 			uno[1] = 0;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && !daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && !daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 4;
 			uno[1] = 1;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && !daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && !daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 4;
 			uno[1] = 2;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && !daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && !daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 4;
 			uno[1] = 3;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && !daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && !daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 4;
 			uno[1] = 4;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && !daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && !daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 1;
 			uno[1] = 4;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && !daubs[2, 4] && daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && !daubs[2, 4] && daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 2;
 			uno[1] = 4;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && !daubs[3, 4] && daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && !daubs[3, 4] && daubs[0, 4])
 		{
 			uno[0] = 3;
 			uno[1] = 4;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && !daubs[4, 4])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 4] && daubs[2, 4] && daubs[3, 4] && !daubs[0, 4])
 		{
-			uno[0] = 4;
+			uno[0] = 0;
 			uno[1] = 4;
 			ProcessUno(uno, cardIndex);
 		}
@@ -584,70 +584,70 @@ public class WinManager : MonoBehaviour
 	private void CheckForCrazyLWin4(int cardIndex, bool[,] daubs)
 	{
 		int[] uno = new int[2];
-		if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			ProcessWinCondition();
 			return;
 		}
-		else if (!daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (!daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 4;
 			uno[1] = 0;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && !daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && !daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 4;
 			uno[1] = 1;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && !daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && !daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 4;
 			uno[1] = 2;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && !daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && !daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 4;
 			uno[1] = 3;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && !daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && !daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 4;
 			uno[1] = 4;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && !daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && !daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 1;
 			uno[1] = 0;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && !daubs[2, 0] && daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && !daubs[2, 0] && daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 2;
 			uno[1] = 0;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && !daubs[3, 0] && daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && !daubs[3, 0] && daubs[0, 0])
 		{
 			uno[0] = 3;
 			uno[1] = 0;
 			ProcessUno(uno, cardIndex);
 			return;
 		}
-		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && !daubs[4, 0])
+		else if (daubs[4, 0] && daubs[4, 1] && daubs[4, 2] && daubs[4, 3] && daubs[4, 4] && daubs[1, 0] && daubs[2, 0] && daubs[3, 0] && !daubs[0, 0])
 		{
-			uno[0] = 4;
+			uno[0] = 0;
 			uno[1] = 0;
 			ProcessUno(uno, cardIndex);
 		}
