@@ -51,6 +51,7 @@ namespace UnityEngine
             public List<Routine> routines = new List<Routine>();
             public List<Object> toDestroy = new List<Object>();
             public List<Scene> scenes = new List<Scene>();
+            public List<(int, Action)> later = new List<(int, Action)>();
             public Scene current, pending;
             public bool building, quit;
             public int frame;
@@ -77,14 +78,15 @@ namespace UnityEngine
         /// <summary>Runs the action on the main loop at once, with everything it queues before the next frame.</summary>
         public static void Run(Action action)
         {
-            Task task = Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, S.loop);
+            Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, S.loop);
             Pump();
         }
 
-        /// <summary>Queues the action to run on the main loop between frames.</summary>
+        /// <summary>Queues the action to run on the main loop between frames, after at least one whole frame, as a
+        /// service's answer would come.</summary>
         internal static void Post(Action action)
         {
-            Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, S.loop);
+            S.later.Add((S.frame, action));
         }
 
         /// <summary>Runs the action during the frame that starts after the given seconds of game time.</summary>
@@ -102,6 +104,12 @@ namespace UnityEngine
         public static void Frame()
         {
             BeforeFrame?.Invoke();
+            foreach ((int frame, Action action) in S.later.ToArray())
+                if (frame < S.frame)
+                {
+                    S.later.Remove((frame, action));
+                    Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, S.loop);
+                }
             Pump();
             Run(FrameBody);
         }
