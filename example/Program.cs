@@ -88,7 +88,7 @@ public static class Program
         }) { IsBackground = true }.Start();
 
         Stopwatch clock = Stopwatch.StartNew();
-        float waitUntil = 0;
+        float waitUntil = 0.1f; // the first command waits until the first scene has been up a moment, as a player's first tap would
         for (long frame = 1; !Engine.QuitRequested; frame++)
         {
             if (Engine.time >= waitUntil && lines.TryTake(out string line))

@@ -16,7 +16,7 @@ namespace Facebook.Unity
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET }
 
     public interface IResult
     {
@@ -26,7 +26,7 @@ namespace Facebook.Unity
         bool Cancelled { get; }
     }
 
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface ILoginResult : IResult { }
     public interface IGraphResult : IResult { Texture2D Texture { get; } }
     public interface IAppLinkResult : IResult { string Url { get; } }
     public interface IAccessTokenRefreshResult : IResult { AccessToken AccessToken { get; } }

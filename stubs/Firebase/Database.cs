@@ -121,7 +121,7 @@ namespace Firebase.Database
             {
                 DataSnapshot result = file.Update(root =>
                 {
-                    MutableData data = new MutableData(path, ToValue(Get(root, path)));
+                    MutableData data = new MutableData(ToValue(Get(root, path)));
                     if (!handler(data).success) throw new InvalidOperationException("Transaction aborted");
                     Set(root, path, ToNode(data.Value));
                     return new DataSnapshot(path, Get(root, path));
@@ -187,7 +187,6 @@ namespace Firebase.Database
     {
         internal DatabaseReference(FirebaseDatabase database, string path) : base(database, path) { }
 
-        public string Key => FirebaseDatabase.Split(path).LastOrDefault();
         public DatabaseReference Child(string pathString) => new DatabaseReference(database, path + "/" + pathString);
         public Task SetValueAsync(object value) => database.Write(path, value);
         public Task<DataSnapshot> RunTransaction(Func<MutableData, TransactionResult> transaction) => database.Transaction(path, transaction);
@@ -205,7 +204,6 @@ namespace Firebase.Database
 
         public string Key { get; }
         public object Value => FirebaseDatabase.ToValue(node);
-        public bool Exists => node != null;
         public string GetRawJsonValue() => node?.ToJsonString();
 
         public IEnumerable<DataSnapshot> Children =>
@@ -216,8 +214,7 @@ namespace Firebase.Database
 
     public class MutableData
     {
-        internal MutableData(string path, object value) { Key = FirebaseDatabase.Split(path).LastOrDefault(); Value = value; }
-        public string Key { get; }
+        internal MutableData(object value) { Value = value; }
         public object Value { get; set; }
     }
 
@@ -225,7 +222,6 @@ namespace Firebase.Database
     {
         internal bool success;
         public static TransactionResult Success(MutableData resultData) => new TransactionResult { success = true };
-        public static TransactionResult Abort() => new TransactionResult();
     }
 
     public class DatabaseError

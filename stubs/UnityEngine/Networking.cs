@@ -12,10 +12,7 @@ namespace UnityEngine.Networking
     public class DownloadHandler { public string text { get; internal set; } }
     public class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest
     {
@@ -23,20 +20,19 @@ namespace UnityEngine.Networking
         internal static Dictionary<string, Func<string, (long, string)>> handlers;
 
         public string url { get; set; }
-        public string method { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public bool isNetworkError { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
 
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public UnityWebRequest(string url, string method) { this.url = url; }
 
         public void SetRequestHeader(string name, string value) { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation();
             Engine.Post(() =>
             {
                 try

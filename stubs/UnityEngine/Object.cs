@@ -107,7 +107,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public bool activeSelf { get; internal set; } = true;
         public string tag { get; set; } = "Untagged";
-        public GameObject gameObject => this;
 
         public GameObject(string name)
         {
@@ -179,7 +178,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
@@ -189,8 +187,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
         public Transform root => parent == null ? this : parent.root;
-        public int childCount => children.Count;
-        public Vector3 position { get; set; }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -203,7 +199,6 @@ namespace UnityEngine
         }
 
         public Transform Find(string childName) => children.Find(c => c.gameObject.name == childName);
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
