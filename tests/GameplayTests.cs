@@ -101,6 +101,8 @@ public class GameplayTests : GameTest
         Assert.Equal(TextOf("Experience Earned"), User("experienceBalance").ToString());
         foreach (string board in new[] { "users", "leaderboard", "monthlyLeaderboard" }) Assert.Equal(1, (int)Db(board + "/" + Uid + "/gamesWon"));
         Assert.True(Named("Win Screen").GetComponent<AudioSource>().isPlaying);
+        Tap("Win Close");
+        Assert.False(Shown("Win Screen"));
     }
 
     [Fact]
@@ -190,10 +192,7 @@ public class GameplayTests : GameTest
         GuestToMenu();
         PlayGame("Lobby 1", BColumnFirst);
         Wait(35);
-        Tap("Win Close");
-        Assert.False(Shown("Win Screen"));
-        Engine.Run(Find<WinManager>().OnWinScreenDoneButtonPress);
-        Frames(3);
+        Tap("Win Done");
         Assert.Equal("01 Main Menu", Scene);
     }
 
