@@ -104,12 +104,9 @@ namespace UnityEngine
         public static void Frame()
         {
             BeforeFrame?.Invoke();
-            foreach ((int frame, Action action) in S.later.ToArray())
-                if (frame < S.frame)
-                {
-                    S.later.Remove((frame, action));
-                    Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, S.loop);
-                }
+            List<(int posted, Action action)> due = S.later.FindAll(p => p.Item1 < S.frame);
+            S.later.RemoveAll(p => p.Item1 < S.frame);
+            foreach ((int posted, Action action) in due) Task.Factory.StartNew(action, CancellationToken.None, TaskCreationOptions.None, S.loop);
             Pump();
             Run(FrameBody);
         }
@@ -127,14 +124,12 @@ namespace UnityEngine
             foreach (Timer t in S.timers.ToArray())
             {
                 if (t.due > S.time || !S.timers.Contains(t)) continue;
-                if (t.owner is object && t.owner.destroyed) { S.timers.Remove(t); continue; }
                 if (t.repeat < 0) S.timers.Remove(t); else t.due += t.repeat;
                 Guard(t.action);
             }
             foreach (Routine r in S.routines.ToArray())
                 if (!r.owner.destroyed && S.frame > r.afterFrame && S.time >= r.wakeAt && (r.operation == null || r.operation.isDone))
                     Step(r);
-            S.routines.RemoveAll(r => r.owner.destroyed);
             foreach (Object o in S.toDestroy.ToArray()) DestroyNow(o);
             S.toDestroy.Clear();
             if (S.pending != null) LoadPending();
