@@ -114,26 +114,26 @@ namespace Firebase.Database
             FirebaseApp.Later(() => file.Update(root => new DataSnapshot(path, Get(root, path)), false));
 
         internal Task Write(string path, object value) =>
-            FirebaseApp.Later(() => { file.Update(root => { Set(root, path, ToNode(value)); return true; }, true); Notify(); return true; });
+            FirebaseApp.Later(() => { Notify(file.Update(root => { Set(root, path, ToNode(value)); return root; }, true)); return true; });
 
         internal Task<DataSnapshot> Transaction(string path, Func<MutableData, TransactionResult> handler) =>
             FirebaseApp.Later(() =>
             {
-                DataSnapshot result = file.Update(root =>
+                JsonObject root = file.Update(r =>
                 {
-                    MutableData data = new MutableData(ToValue(Get(root, path)));
+                    MutableData data = new MutableData(ToValue(Get(r, path)));
                     if (!handler(data).success) throw new InvalidOperationException("Transaction aborted");
-                    Set(root, path, ToNode(data.Value));
-                    return new DataSnapshot(path, Get(root, path));
+                    Set(r, path, ToNode(data.Value));
+                    return r;
                 }, true);
-                Notify();
-                return result;
+                Notify(root);
+                return new DataSnapshot(path, Get(root, path));
             });
 
         internal void AddListener(string path, EventHandler<ValueChangedEventArgs> handler)
         {
             listeners.Add(new Listener { path = path, handler = handler });
-            Engine.Post(Notify);
+            Engine.Post(() => Notify());
         }
 
         internal void RemoveListener(string path, EventHandler<ValueChangedEventArgs> handler)
@@ -141,12 +141,13 @@ namespace Firebase.Database
             listeners.RemoveAll(l => l.path == path && l.handler == handler);
         }
 
-        /// <summary>Queues a ValueChanged call for every listener whose value differs from the last one it was given.</summary>
-        void Notify()
+        /// <summary>Queues a ValueChanged call for every listener whose value differs from the last one it was given;
+        /// root is the tree just written, else the file is read.</summary>
+        void Notify(JsonObject root = null)
         {
             if (listeners.Count == 0) return;
             lastSeen = file.LastWrite;
-            JsonObject root = file.Update(r => r, false);
+            root ??= file.Update(r => r, false);
             foreach (Listener l in listeners.ToArray())
             {
                 JsonNode node = Get(root, l.path);
