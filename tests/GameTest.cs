@@ -51,6 +51,13 @@ public abstract class GameTest : IDisposable
         Frames(3);
     }
 
+    /// <summary>The game started again on the same device, its signed-in player found again.</summary>
+    protected void Restart()
+    {
+        Start(device);
+        Frames(2);
+    }
+
     public void Dispose()
     {
         Console.SetOut(console);

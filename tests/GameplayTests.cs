@@ -201,8 +201,7 @@ public class GameplayTests : GameTest
     {
         GuestToMenu();
         Edit("users/" + Uid + "/experienceBalance", 95);
-        Start(device);
-        Frames(5);
+        Restart();
         PlayGame("Lobby 1", BColumnFirst);
         Wait(35);
         Tap("Win Done");

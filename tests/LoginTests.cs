@@ -42,8 +42,7 @@ public class LoginTests : GameTest
         GuestToMenu();
         string uid = Uid;
         int coins = (int)User("coinBalance");
-        Start(device);
-        Frames(5);
+        Restart();
         Assert.Equal("01 Main Menu", Scene);
         Assert.Equal(uid, Uid);
         Assert.Equal(coins.ToString(), TextOf("Coins"));
@@ -59,8 +58,7 @@ public class LoginTests : GameTest
         Edit("users/" + Uid + "/lastDailyBonusTime", Now - hoursAgo * 3600);
         Edit("users/" + Uid + "/streakBalance", streak);
         int coins = (int)User("coinBalance");
-        Start(device);
-        Frames(5);
+        Restart();
         Assert.True(Shown("Daily Bonus Screen"));
         Tap("Prize 2");
         Assert.Equal(shownStreak, TextOf("Streak Value"));

@@ -15,8 +15,7 @@ public class MenuTests : GameTest
         Edit("users/" + Uid + "/experienceBalance", 33);
         Edit("users/" + Uid + "/expRequired", 200);
         Edit("users/" + Uid + "/level", 4);
-        Start(device);
-        Frames(5);
+        Restart();
         Assert.Equal(User("coinBalance").ToString(), TextOf("Coins"));
         Assert.Equal("4", TextOf("Level"));
         Assert.Equal("16%", TextOf("Experience"));
@@ -67,8 +66,7 @@ public class MenuTests : GameTest
     {
         GuestToMenu();
         Edit("users/" + Uid + "/coinBalance", 5);
-        Start(device);
-        Frames(5);
+        Restart();
         Tap("Play");
         Tap("Lobby 1");
         Assert.Equal("01 Main Menu", Scene);

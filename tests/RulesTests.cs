@@ -77,8 +77,7 @@ public class RulesTests : GameTest
     {
         GuestToMenu();
         Edit("users/" + Uid + "/level", level);
-        Start(device);
-        Frames(5);
+        Restart();
         int coins = (int)User("coinBalance");
         Engine.Run(() => Find<LevelManager>().LoadLevel("01 Level Up"));
         Frames(3);
