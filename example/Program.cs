@@ -63,7 +63,8 @@ public static class Program
         if (!go.activeInHierarchy) return;
         screen.Append(new string(' ', depth * 2)).Append(go.name);
         Text text = go.GetComponent<Text>();
-        if (text != null && text.text.Length > 0) screen.Append(": \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        bool covered = go.transform.Cast<Transform>().Any(child => child.gameObject.activeSelf && child.GetComponent<Button>() != null); // a button child (a mask) is drawn over the text
+        if (text != null && text.text.Length > 0 && !covered) screen.Append(": \"").Append(text.text.Replace("\n", "\\n")).Append('"');
         Button button = go.GetComponent<Button>();
         Transform label = button == null ? null : go.transform.Find("Text");
         if (label != null && label.GetComponent<Text>().text != go.name) screen.Append(": \"").Append(label.GetComponent<Text>().text).Append('"');

@@ -72,12 +72,18 @@ public class LoginTests : GameTest
     {
         Tap("Guest Login");
         Frames(5);
-        Assert.All(new[] { "Prize 1", "Prize 2", "Prize 3" }, prize => Assert.True(int.Parse(TextOf(prize)) >= 50));
+        Assert.DoesNotContain("Prize Value 3: ", Program.Screen());
         Tap("Prize 3");
-        Assert.Equal(TextOf("Prize 3"), TextOf("Total Win Value"));
+        Assert.All(new[] { "Prize Value 1", "Prize Value 2", "Prize Value 3" }, prize => Assert.True(int.Parse(TextOf(prize)) >= 50));
+        Assert.Contains("Prize Value 3: \"" + TextOf("Prize Value 3") + "\"", Program.Screen());
+        Assert.Equal(TextOf("Prize Value 3"), TextOf("Total Win Value"));
         Assert.Equal(200 + int.Parse(TextOf("Total Win Value")), (int)User("coinBalance"));
         Assert.Equal(1, (int)User("streakBalance"));
         Assert.Equal("1", TextOf("Multiplier Value"));
+        Assert.False(Program.Tap("Prize 1"));
+        Frames(3);
+        Assert.Equal(200 + int.Parse(TextOf("Total Win Value")), (int)User("coinBalance"));
+        Assert.Equal(1, (int)User("streakBalance"));
         Tap("Bonus Done");
         Assert.Equal("01 Main Menu", Scene);
     }
