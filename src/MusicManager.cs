@@ -80,6 +80,8 @@ public class MusicManager : MonoBehaviour
 
         if (isMusicOn)
         {
+            audioSource.clip = levelMusicChangeArray[SceneManager.GetActiveScene().buildIndex];
+            audioSource.loop = true;
             audioSource.Play();
         }
         else

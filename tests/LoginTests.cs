@@ -186,5 +186,11 @@ public class LoginTests : GameTest
         Frames(3);
         Assert.False(music.isPlaying);
         Assert.Equal("01 Main Menu music", music.clip.name);
+        Restart();
+        Tap("Settings");
+        Tap("Music");
+        music = Find<MusicManager>().GetComponent<AudioSource>();
+        Assert.True(music.isPlaying);
+        Assert.Equal("01 Main Menu music", music.clip.name);
     }
 }
