@@ -90,9 +90,6 @@ public class SwapManager : MonoBehaviour
                 secondSelection.textFields[i].GetComponent<Text>().text = tempFields1[i];
             }
 
-            firstSelection.cardIndex = tempCardIndex2;
-            secondSelection.cardIndex = tempCardIndex1;
-
             // Do the swap for daubs
             firstSelection.UpdateColumnDaubs(tempDaubs2);
             secondSelection.UpdateColumnDaubs(tempDaubs1);

@@ -151,6 +151,7 @@ public class GameplayTests : GameTest
     {
         GuestToMenu();
         Tap("Add Card");
+        Tap("Add Card");
         PlayGame();
         SetColumn(1, "B", "1", "2", "3", "4", "5");
         SetColumn(2, "B", "6", "7", "8", "9", "10");
@@ -159,6 +160,10 @@ public class GameplayTests : GameTest
         Assert.Equal("6", Named("Card 1 B").transform.Find("Spot 1").GetComponent<Text>().text);
         Assert.Equal("1", Named("Card 2 B").transform.Find("Spot 1").GetComponent<Text>().text);
         Assert.True(Named("Card 1 B").GetComponent<Animator>().GetBool("SwapSuccess"));
+        Card(3).bSwapColumn.daubs = new[] { true, true, true, true, false };
+        Tap("Card 1 B");
+        Tap("Card 3 B");
+        Assert.True(Named("Card 1 B").transform.Find("Spot 5").GetComponent<Animator>().GetBool("isFlashing"));
         Tap("Card 1 B");
         Tap("Card 2 I");
         Assert.True(Shown("Swap Fail Flash"));
