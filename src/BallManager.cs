@@ -79,7 +79,7 @@ public class BallManager : MonoBehaviour
     void StartBallRolling()
     {
         //Spawn a new ball GameObject.
-        GameObject clonedBall = Instantiate(ballTemplate, new Vector3(0, 0, 0), new Quaternion(0, 0, 0, 0));
+        GameObject clonedBall = Instantiate(ballTemplate, new Vector3(0, 0, 0), Quaternion.identity);
 
         clonedBall.transform.SetParent(ballSpawnPosition.transform, false); //Set the parent object to the ballSpawnPosition.
         clonedBall.SetActive(true); //Set the GameObject to active.

@@ -36,8 +36,8 @@ public class FacebookManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
 
         _instance = this;
-        // Starts as true before any login is checked; InitFB and the login callbacks overwrite it
-        // with FB.IsLoggedIn.
+        // Starts as true before any login is checked; the init callbacks, InitFB and the login
+        // callbacks overwrite it with FB.IsLoggedIn.
         IsLoggedIn = true;
 
         // FB.Init must finish before any other FB call; on a second instance the SDK is already
@@ -73,6 +73,8 @@ public class FacebookManager : MonoBehaviour
         {
             Debug.LogError("Failed to Initialize the Facebook SDK");
         }
+
+        IsLoggedIn = FB.IsLoggedIn;
     }
 
     public void InitFB()

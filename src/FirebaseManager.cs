@@ -8,6 +8,7 @@ using Firebase;
 using Firebase.Auth;
 using Firebase.Unity.Editor;
 using Firebase.Database;
+using Firebase.Extensions;
 using Facebook.Unity;
 using UnityEngine.Networking;
 
@@ -258,7 +259,7 @@ public class FirebaseManager : MonoBehaviour
     {
         UpdateErrorPanel(false, "");
         insideAuthenticationProcess = true;
-        auth.SignInAnonymouslyAsync().ContinueWith(task => {
+        auth.SignInAnonymouslyAsync().ContinueWithOnMainThread(task => {
             if (task.IsCanceled)
             {
                 insideAuthenticationProcess = false;
@@ -300,7 +301,7 @@ public class FirebaseManager : MonoBehaviour
     public void ReAuthenticateEmailUser(string email, string password)
     {
         insideAuthenticationProcess = true;
-        auth.SignInWithEmailAndPasswordAsync(email, password).ContinueWith(task =>
+        auth.SignInWithEmailAndPasswordAsync(email, password).ContinueWithOnMainThread(task =>
         {
             if (task.IsCanceled)
             {
@@ -353,7 +354,7 @@ public class FirebaseManager : MonoBehaviour
         if (!shouldAbortCreate)
         {
             string url = "https://us-central1-your-project-id.cloudfunctions.net/checkUserName";
-            string postData = "{\"desiredDisplayName\":\"" + desiredDisplayName + "\"}";
+            string postData = "{\"desiredDisplayName\":\"" + desiredDisplayName.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}";
             StartCoroutine(CheckForDuplicateUserName(url, postData, email, password, desiredDisplayName));
         }
     }
@@ -374,6 +375,7 @@ public class FirebaseManager : MonoBehaviour
         {
             UpdateErrorPanel(true, "There was a network connection issue. Please try again later.");
             Debug.LogError("Something went wrong, and returned error: " + request.error);
+            yield break;
         }
         else
         {
@@ -406,7 +408,7 @@ public class FirebaseManager : MonoBehaviour
     public void CreateEmailUser(string email, string password, string desiredDisplayName)
     {
         insideAuthenticationProcess = true;
-        auth.CreateUserWithEmailAndPasswordAsync(email, password).ContinueWith(task => {
+        auth.CreateUserWithEmailAndPasswordAsync(email, password).ContinueWithOnMainThread(task => {
             if (task.IsCanceled)
             {
                 insideAuthenticationProcess = false;
@@ -439,7 +441,7 @@ public class FirebaseManager : MonoBehaviour
         UpdateErrorPanel(false, "");
         insideAuthenticationProcess = true;
         Credential credential = FacebookAuthProvider.GetCredential(accessToken);
-        auth.SignInWithCredentialAsync(credential).ContinueWith(task => {
+        auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(task => {
             if (task.IsCanceled)
             {
                 insideAuthenticationProcess = false;
@@ -477,9 +479,8 @@ public class FirebaseManager : MonoBehaviour
         insideAuthenticationProcess = true;
         string[] linkedUserIds = { PlayerPrefsManager.GetGuestUserId(), "" };
         Credential credential = FacebookAuthProvider.GetCredential(accessToken);
-        PlayerPrefsManager.ClearGuestUserId();
 
-        auth.SignInWithCredentialAsync(credential).ContinueWith(task => {
+        auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(task => {
             if (task.IsCanceled)
             {
                 insideAuthenticationProcess = false;
@@ -499,6 +500,7 @@ public class FirebaseManager : MonoBehaviour
 
             user = task.Result;
             userId = user.UserId;
+            PlayerPrefsManager.ClearGuestUserId();
             FetchEverythingFromDB(false);
 
             linkedUserIds[1] = userId;
@@ -553,7 +555,7 @@ public class FirebaseManager : MonoBehaviour
     {
         FirebaseDatabase.DefaultInstance
           .GetReference("users/" + userId)
-          .GetValueAsync().ContinueWith(task => {
+          .GetValueAsync().ContinueWithOnMainThread(task => {
             if (task.IsFaulted)
             {
                 UpdateErrorPanel(true, "There was an error getting your player data. Try clearing the cache and then try again.");
@@ -638,27 +640,35 @@ public class FirebaseManager : MonoBehaviour
                 catch (Exception e)
                 {
                     Debug.LogError("Welcome New User: " + e);
-                    removedAds = 0;
-                    coinBalance = 200;
-                    experienceBalance = 0;
-                    level = 1;
-                    expRequired = 100;
-                    gamesPlayed = 0;
-                    gamesWon = 0;
-                    gamesLost = 0;
-                    streakBalance = 0;
+                    // A record that lacks some values keeps the ones it has; the rest start as a new player's
+                    removedAds = SavedOrNewValue(dictUser, "removedAds", 0);
+                    coinBalance = SavedOrNewValue(dictUser, "coinBalance", 200);
+                    experienceBalance = SavedOrNewValue(dictUser, "experienceBalance", 0);
+                    level = SavedOrNewValue(dictUser, "level", 1);
+                    expRequired = SavedOrNewValue(dictUser, "expRequired", 100);
+                    gamesPlayed = SavedOrNewValue(dictUser, "gamesPlayed", 0);
+                    gamesWon = SavedOrNewValue(dictUser, "gamesWon", 0);
+                    gamesLost = SavedOrNewValue(dictUser, "gamesLost", 0);
+                    displayName = dictUser.ContainsKey("displayName") ? (string)dictUser["displayName"] : displayName;
+                    streakBalance = SavedOrNewValue(dictUser, "streakBalance", 0);
                     bonusManager.SetStreakBalance(streakBalance);
 
                     System.DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-                    lastDailyBonusTime = (int)(System.DateTime.UtcNow - epochStart).TotalSeconds;
+                    lastDailyBonusTime = SavedOrNewValue(dictUser, "lastDailyBonusTime", (int)(System.DateTime.UtcNow - epochStart).TotalSeconds);
                     
-                    shouldDisplayDailyBonus = true;
+                    shouldDisplayDailyBonus = !dictUser.ContainsKey("lastDailyBonusTime");
                     UpdateAllValues();
 
                     mDatabaseRef.Child("leaderboard").Child(userId).Child("playerName").SetValueAsync(displayName);
                 }
             }
         });
+    }
+
+    //A value of the player's record, or the new player's value when the record lacks it
+    int SavedOrNewValue(IDictionary<string, object> dictUser, string key, int newPlayerValue)
+    {
+        return dictUser.ContainsKey(key) ? System.Convert.ToInt32(dictUser[key]) : newPlayerValue;
     }
 
     void UpdateAllValues()

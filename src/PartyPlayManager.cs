@@ -275,23 +275,23 @@ public class PartyPlayManager : MonoBehaviour
             switch(lobbyButtonCode)
             {
                 case "a":
-                    PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Diag5X5UpperRight);
-                    break;
-                case "b":
                     PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Letter_L);
                     break;
-                case "c":
+                case "b":
                     PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Letter_C);
                     break;
-                case "d":
+                case "c":
                     PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Letter_T);
                     break;
-                case "e":
+                case "d":
                     PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Plus);
+                    break;
+                case "e":
+                    PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Blackout);
                     break;
                 // Any code other than "a" to "e" lands here.
                 default:    // normal
-                    PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Blackout);
+                    PlayerPrefsManager.SetWinPattern((int)BingoBoardManager.WinPattern.Diag5X5UpperRight);
                     break;
             }
 

@@ -56,7 +56,7 @@ public class SwappableColumn : MonoBehaviour
             daubs[2] = true;
 
             Vector3 p = new Vector3(0, 0, 0);
-            Quaternion q = new Quaternion(0, 0, 0, 0);
+            Quaternion q = Quaternion.identity;
 
             GameObject daubInstance = (GameObject) Instantiate(spotCover, p, q);
             daubInstance.transform.SetParent(textFields[2].transform ,false);
@@ -82,7 +82,7 @@ public class SwappableColumn : MonoBehaviour
         daubs[row] = true;
 
         Vector3 p = new Vector3(0, 0, 0);
-        Quaternion q = new Quaternion(0, 0, 0, 0);
+        Quaternion q = Quaternion.identity;
 
         GameObject instance = (GameObject) Instantiate(spotCover, p, q);
         instance.transform.SetParent(textFields[row].transform, false);
@@ -130,7 +130,7 @@ public class SwappableColumn : MonoBehaviour
         instantiatedSpotsList.Clear();
         
         Vector3 p = new Vector3(0, 0, 0);
-        Quaternion q = new Quaternion(0, 0, 0, 0);
+        Quaternion q = Quaternion.identity;
 
         for (int i = 0; i < 5; i++) {
             if (daubs[i]) {

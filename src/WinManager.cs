@@ -1373,10 +1373,14 @@ public class WinManager : MonoBehaviour
 			PlayerPrefsManager.SetGamesPlayed(gamesPlayedBetweenAds);
 			if (Advertisement.IsReady("rewardedVideo"))
 			{
-			// Leaving the game happens in HandleShowResult once the ad finishes. It is not done
-			// here.
+			// Leaving the game happens in HandleShowResult once the ad finishes, or below when no
+			// ad is ready.
 			var options = new ShowOptions { resultCallback = HandleShowResult };
 			Advertisement.Show("rewardedVideo", options);
+			}
+			else
+			{
+				switch6LobbyManager.ExitGame();
 			}
 		} else
 		{
@@ -1415,6 +1419,10 @@ public class WinManager : MonoBehaviour
 			{
 			var options = new ShowOptions { resultCallback = HandleShowResult };
 			Advertisement.Show("rewardedVideo", options);
+			}
+			else
+			{
+				switch6LobbyManager.ExitGame();
 			}
 		} else
 		{

@@ -97,14 +97,14 @@ public abstract class GameTest : IDisposable
         return node;
     }
 
-    /// <summary>Writes the shared database file, as another process or the server would.</summary>
+    /// <summary>Writes the shared database file, as another process or the server would (null deletes).</summary>
     protected void Edit(string path, JsonNode value)
     {
         JsonObject node = (JsonObject)JsonNode.Parse(File.ReadAllText(DatabaseFile));
         JsonObject top = node;
         string[] keys = path.Split('/');
         foreach (string key in keys.Take(keys.Length - 1)) node = (JsonObject)(node[key] ??= new JsonObject());
-        node[keys[^1]] = value;
+        if (value == null) node.Remove(keys[^1]); else node[keys[^1]] = value;
         File.WriteAllText(DatabaseFile, top.ToJsonString());
     }
 
@@ -135,7 +135,7 @@ public abstract class GameTest : IDisposable
     /// <summary>Joins a game whose balls come in the given order, and waits until its cards are out.</summary>
     protected string PlayGame(string lobby = "Lobby 1", params string[] balls)
     {
-        string game = (string)Db("multigames/currentLobbyGame") + lobby switch { "Lobby 1" => "a", "Lobby 2" => "b", "Lobby 3" => "c", "Lobby 4" => "d", "Lobby 5" => "e", _ => "" };
+        string game = (string)Db("multigames/currentLobbyGame") + lobby switch { "Lobby 2" => "a", "Lobby 3" => "b", "Lobby 4" => "c", "Lobby 5" => "d", "Lobby 6" => "e", _ => "" };
         if (balls.Length > 0) Edit("multigames/" + game + "/ballStrings", new JsonObject(balls.Select((b, i) => KeyValuePair.Create(i.ToString(), (JsonNode)b))));
         Assert.Equal(game, JoinGame(lobby));
         Wait(2.5f);

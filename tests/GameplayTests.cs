@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -109,7 +110,7 @@ public class GameplayTests : GameTest
     public void HouseTakesItsCutFromPotsOfMoreThanThreePlayers()
     {
         GuestToMenu();
-        Edit("multigames/" + Db("multigames/currentLobbyGame") + "a/playerCount", 4);
+        Edit("multigames/" + Db("multigames/currentLobbyGame") + "/playerCount", 4);
         PlayGame("Lobby 1", BColumnFirst);
         Wait(35);
         Assert.Equal("48", TextOf("Total Win Amount"));
@@ -225,6 +226,12 @@ public class GameplayTests : GameTest
         Assert.Contains("Showing ad rewardedVideo", Log);
         Assert.Equal(0, PlayerPrefsManager.GetGamesPlayed());
         Frames(3);
+        Assert.Equal("01 Main Menu", Scene);
+        PlayerPrefsManager.SetGamesPlayed(3);
+        Advertisement.testReady = false;  // no ad to show: straight back to the menu
+        PlayGame("Lobby 1", BColumnFirst);
+        Wait(35);
+        Tap("Win Done");
         Assert.Equal("01 Main Menu", Scene);
     }
 }

@@ -46,6 +46,11 @@ public class LoginTests : GameTest
         Assert.Equal("01 Main Menu", Scene);
         Assert.Equal(uid, Uid);
         Assert.Equal(coins.ToString(), TextOf("Coins"));
+        Edit("users/" + uid + "/streakBalance", null);  // an older record without a value keeps the others
+        Restart();
+        Assert.Equal("01 Main Menu", Scene);
+        Assert.Equal(coins, (int)User("coinBalance"));
+        Assert.Equal(0, (int)User("streakBalance"));
     }
 
     [Theory]

@@ -55,7 +55,7 @@ public class MenuTests : GameTest
         int coins = (int)User("coinBalance");
         Tap("Add Card");
         string game = JoinGame("Lobby 2");
-        Assert.Equal(Db("multigames/currentLobbyGame") + "b", game);
+        Assert.Equal(Db("multigames/currentLobbyGame") + "a", game);
         Assert.Equal(coins - 20, (int)User("coinBalance"));
         Assert.Equal(1, (int)User("gamesPlayed"));
         Assert.Equal((int)BingoBoardManager.WinPattern.Letter_L, PlayerPrefsManager.GetWinPattern());
@@ -142,6 +142,9 @@ public class MenuTests : GameTest
     {
         GuestToMenu();
         string guest = Uid;
+        Engine.Run(() => Find<FirebaseManager>().UseGuestFBCredentialWithFirebase(""));  // a failed link keeps the guest
+        Frames(3);
+        Assert.Equal(guest, PlayerPrefsManager.GetGuestUserId());
         Assert.False(Shown("Facebook Menu"));
         File.WriteAllText(Path.Combine(device, "facebook-account.json"), "{\"id\":\"7\",\"first_name\":\"Ada\",\"last_name\":\"Lovelace\"}");
         Tap("Link Facebook");

@@ -107,6 +107,7 @@ public class RulesTests : GameTest
     [Fact]
     public void FacebookCallsFromCode()
     {
+        Assert.False(FacebookManager.Instance.IsLoggedIn);
         File.WriteAllText(Path.Combine(device, "facebook-account.json"), "{\"id\":\"9\",\"first_name\":\"Ada\",\"last_name\":\"Lovelace\"}");
         Tap("Facebook Login");
         Frames(5);

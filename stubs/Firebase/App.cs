@@ -1,6 +1,7 @@
 // Stand-in for Firebase.FirebaseApp and Firebase.Unity.Editor: the app's options name the database file, from the
 // setting FIREBASE_DATABASE_URL (default: database.json in the device folder). Also the locked JSON file that
-// the database and auth stand-ins keep their data in, shared by every process on this machine.
+// the database and auth stand-ins keep their data in, shared by every process on this machine, and
+// Firebase.Extensions' ContinueWithOnMainThread, which runs on the engine's main loop.
 using System;
 using System.IO;
 using System.Text.Json.Nodes;
@@ -88,6 +89,15 @@ namespace Firebase
         }
 
         public DateTime LastWrite => File.GetLastWriteTimeUtc(path);
+    }
+}
+
+namespace Firebase.Extensions
+{
+    public static class TaskExtension
+    {
+        /// <summary>Runs the continuation on the engine's main loop.</summary>
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation) => task.ContinueWith(continuation, Engine.MainThread);
     }
 }
 

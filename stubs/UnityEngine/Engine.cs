@@ -68,6 +68,7 @@ namespace UnityEngine
         public static float time => S.time;
         public static int frameCount => S.frame;
         public static IEnumerable<GameObject> Objects => S.objects.ToArray();
+        internal static TaskScheduler MainThread => S.loop;
 
         /// <summary>Registers a scene builder; build indices follow the order of registration.</summary>
         public static void AddScene(string name, Action build)
