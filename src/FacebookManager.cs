@@ -207,7 +207,7 @@ public class FacebookManager : MonoBehaviour
         // after this callback.
         if (!String.IsNullOrEmpty(result.Url))
         {
-            AppLinkURL = result.Url ?? "";
+            AppLinkURL = result.Url;
         }
         else
         {
@@ -258,7 +258,7 @@ public class FacebookManager : MonoBehaviour
         {
             Debug.Log("Error on invite: " + result.Error);
         }
-        else if (!System.String.IsNullOrEmpty(result.RawResult))
+        else if (!String.IsNullOrEmpty(result.RawResult))
         {
             Debug.Log("Success on Invite");
         }

@@ -365,8 +365,8 @@ public class FirebaseManager : MonoBehaviour
 
         var request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(bodyJsonString);
-        request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+        request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
 
         yield return request.SendWebRequest();
@@ -519,8 +519,8 @@ public class FirebaseManager : MonoBehaviour
     {
         var request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(bodyJsonString);
-        request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+        request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
 
         yield return request.SendWebRequest();
@@ -619,7 +619,7 @@ public class FirebaseManager : MonoBehaviour
                                                                              //2 Days can pass when claiming doesn't occur right at 24 hours
                         {
                             streakBalance = 0; //Reset streak currently
-                            mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync((object)streakBalance);
+                            mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync(streakBalance);
                         }
                             shouldDisplayDailyBonus = true;
                     }
@@ -673,13 +673,13 @@ public class FirebaseManager : MonoBehaviour
 
     void UpdateAllValues()
     {
-        mDatabaseRef.Child("users").Child(userId).Child("removedAds").SetValueAsync((object)removedAds);
+        mDatabaseRef.Child("users").Child(userId).Child("removedAds").SetValueAsync(removedAds);
         mDatabaseRef.Child("users").Child(userId).Child("gamesPlayed").SetValueAsync(gamesPlayed);
         mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync(streakBalance);
         mDatabaseRef.Child("users").Child(userId).Child("gamesWon").SetValueAsync(gamesWon);
         mDatabaseRef.Child("users").Child(userId).Child("gamesLost").SetValueAsync(gamesLost);
         mDatabaseRef.Child("users").Child(userId).Child("lastDailyBonusTime").SetValueAsync(lastDailyBonusTime);
-        mDatabaseRef.Child("users").Child(userId).Child("coinBalance").SetValueAsync((object)coinBalance);
+        mDatabaseRef.Child("users").Child(userId).Child("coinBalance").SetValueAsync(coinBalance);
         mDatabaseRef.Child("users").Child(userId).Child("experienceBalance").SetValueAsync(experienceBalance);
         mDatabaseRef.Child("users").Child(userId).Child("level").SetValueAsync(level);
         mDatabaseRef.Child("users").Child(userId).Child("expRequired").SetValueAsync(expRequired);
@@ -699,7 +699,7 @@ public class FirebaseManager : MonoBehaviour
             }
             shouldDisplayDailyBonus = true;
         }
-        mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync((object)streakBalance);
+        mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync(streakBalance);
 
         if (!shouldDisplayDailyBonus)
         {
@@ -710,13 +710,13 @@ public class FirebaseManager : MonoBehaviour
     public void UpdateRemovedAds()
     {
         removedAds = 1;
-        mDatabaseRef.Child("users").Child(userId).Child("removedAds").SetValueAsync((object)removedAds);
+        mDatabaseRef.Child("users").Child(userId).Child("removedAds").SetValueAsync(removedAds);
     }
 
     public void UpdateDisplayName(string newDisplayName)
     {
         displayName = newDisplayName;
-        mDatabaseRef.Child("users").Child(userId).Child("displayName").SetValueAsync((object)displayName);
+        mDatabaseRef.Child("users").Child(userId).Child("displayName").SetValueAsync(displayName);
     }
 
     public void UpdateLeaderBoardRecord(string playerName, int gamesWonChange, int gamesLostChange)
@@ -800,7 +800,7 @@ public class FirebaseManager : MonoBehaviour
 
         streakBalance++;
         mDatabaseRef.Child("users").Child(userId).Child("lastDailyBonusTime").SetValueAsync(currentTime);
-        mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync((object)streakBalance);
+        mDatabaseRef.Child("users").Child(userId).Child("streakBalance").SetValueAsync(streakBalance);
     }
 
 

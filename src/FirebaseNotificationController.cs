@@ -20,9 +20,9 @@ public class FirebaseNotificationController : MonoBehaviour
 
     public void OnTokenReceived(object sender, TokenReceivedEventArgs token)
     {
-        UnityEngine.Debug.LogError("Received Registration Token: " + token.Token);
+        Debug.LogError("Received Registration Token: " + token.Token);
 
-        firebaseManager.SavePushNotificationTokenToDB(token.Token.ToString());
+        firebaseManager.SavePushNotificationTokenToDB(token.Token);
     }
 
     public void OnMessageReceived(object sender, MessageReceivedEventArgs e)

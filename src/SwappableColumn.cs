@@ -58,7 +58,7 @@ public class SwappableColumn : MonoBehaviour
             Vector3 p = new Vector3(0, 0, 0);
             Quaternion q = Quaternion.identity;
 
-            GameObject daubInstance = (GameObject) Instantiate(spotCover, p, q);
+            GameObject daubInstance = Instantiate(spotCover, p, q);
             daubInstance.transform.SetParent(textFields[2].transform ,false);
             daubInstance.SetActive(true);
 
@@ -84,7 +84,7 @@ public class SwappableColumn : MonoBehaviour
         Vector3 p = new Vector3(0, 0, 0);
         Quaternion q = Quaternion.identity;
 
-        GameObject instance = (GameObject) Instantiate(spotCover, p, q);
+        GameObject instance = Instantiate(spotCover, p, q);
         instance.transform.SetParent(textFields[row].transform, false);
         instance.SetActive(true);
 
@@ -134,7 +134,7 @@ public class SwappableColumn : MonoBehaviour
 
         for (int i = 0; i < 5; i++) {
             if (daubs[i]) {
-                GameObject instance = (GameObject) Instantiate(spotCover, p, q);
+                GameObject instance = Instantiate(spotCover, p, q);
                 instance.transform.SetParent(textFields[i].transform, false);
                 instance.SetActive(true);
 
