@@ -322,7 +322,6 @@ public class FirebaseManager : MonoBehaviour
             {
                 user = task.Result;
                 userId = user.UserId;
-                FirebaseUser newUser = task.Result;
                 FetchEverythingFromDB(false);//This is called when email user comes back
             }
         });
@@ -429,7 +428,6 @@ public class FirebaseManager : MonoBehaviour
                 user = task.Result;
                 userId = user.UserId;
                 mDatabaseRef.Child("displayNames").Child(desiredDisplayName).SetValueAsync(desiredDisplayName);
-                FirebaseUser newUser = task.Result;
                 displayName = desiredDisplayName;
                 FetchEverythingFromDB(false);//This is called when Email Sign In Happens
             }

@@ -75,27 +75,21 @@ public class PartyPlayManager : MonoBehaviour
             lobby1Button.GetComponentInChildren<Text>().text = lobbyTimes[0] >= 0 ?
                 "NORMAL GAME BEGINS IN " + Mathf.FloorToInt(lobbyTimes[0]) :
                 "NORMAL GAME HAS BEGUN";
-            ;
             lobby2Button.GetComponentInChildren<Text>().text = lobbyTimes[1] >= 0 ?
                  "CRAZY L GAME BEGINS IN " + Mathf.FloorToInt(lobbyTimes[1]) :
                  "CRAZY L GAME HAS BEGUN";
-            ;
             lobby3Button.GetComponentInChildren<Text>().text = lobbyTimes[2] >= 0 ?
                  "CRAZY C GAME BEGINS IN " + Mathf.FloorToInt(lobbyTimes[2]) :
                  "CRAZY C GAME HAS BEGUN";
-            ;
             lobby4Button.GetComponentInChildren<Text>().text = lobbyTimes[3] >= 0 ?
                  "T GAME BEGINS IN " + Mathf.FloorToInt(lobbyTimes[3]) :
                  "T GAME GAME HAS BEGUN";
-            ;
             lobby5Button.GetComponentInChildren<Text>().text = lobbyTimes[4] >= 0 ?
                  "PLUS SIGN GAME BEGINS IN " + Mathf.FloorToInt(lobbyTimes[4]) :
                  "PLUS SIGN GAME GAME HAS BEGUN";
-               ;
             lobby6Button.GetComponentInChildren<Text>().text = lobbyTimes[5] >= 0 ?
                   "BLACKOUT GAME BEGINS IN " + Mathf.FloorToInt(lobbyTimes[5]) :
                   "BLACKOUT GAME GAME HAS BEGUN";
-            ;
         }
         else
         {
