@@ -30,7 +30,7 @@ public class Card : MonoBehaviour
 
     public bool CheckForWinPatternOnCard(int patternInt)
     {
-        bool bColumnDaubed = false;
+        bool isPatternDaubed = false;
 
         // 0 is any fully daubed column object, 1 is one index daubed in all five columns, 2 is
         // either diagonal.
@@ -39,7 +39,7 @@ public class Card : MonoBehaviour
             case 0://All rows win
                 // Passing all five indices asks whether the whole column is daubed.
                 int[] allRows = new int[5] { 0, 1, 2, 3, 4};
-                bColumnDaubed = bSwapColumn.CheckForWinPattern(allRows)||
+                isPatternDaubed = bSwapColumn.CheckForWinPattern(allRows)||
                                     iSwapColumn.CheckForWinPattern(allRows)||
                                     nSwapColumn.CheckForWinPattern(allRows)||
                                     gSwapColumn.CheckForWinPattern(allRows)||
@@ -51,19 +51,19 @@ public class Card : MonoBehaviour
                 // with false.
                 for (int thisInt = 0; thisInt < 5; thisInt++)
                 {
-                    bColumnDaubed = (bSwapColumn.CheckForWinPattern(new int[] { thisInt }) &&
+                    isPatternDaubed = (bSwapColumn.CheckForWinPattern(new int[] { thisInt }) &&
                                     iSwapColumn.CheckForWinPattern(new int[] { thisInt })
                                     && nSwapColumn.CheckForWinPattern(new int[] { thisInt })
                                     && gSwapColumn.CheckForWinPattern(new int[] { thisInt })
                                     && oSwapColumn.CheckForWinPattern(new int[] { thisInt }));
-                    if (bColumnDaubed)
+                    if (isPatternDaubed)
                     {
                         return true;
                     }
                 }
                 break;
             case 2://Two Diagonals win
-                bColumnDaubed = ((bSwapColumn.CheckForWinPattern(new int[] { 0 })&&
+                isPatternDaubed = ((bSwapColumn.CheckForWinPattern(new int[] { 0 })&&
                                     iSwapColumn.CheckForWinPattern(new int[] { 1 })&&
                                     nSwapColumn.CheckForWinPattern(new int[] { 2 })&&
                                     gSwapColumn.CheckForWinPattern(new int[] { 3 })&&
@@ -79,7 +79,7 @@ public class Card : MonoBehaviour
                 break;
         }
 
-        return bColumnDaubed;
+        return isPatternDaubed;
     }
 
     private void SetColumnCardIndices()

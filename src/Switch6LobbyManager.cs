@@ -167,9 +167,9 @@ public class Switch6LobbyManager : MonoBehaviour
     }
 
     private void FetchUnoCountFromDB() {
-        DatabaseReference playerCountCall = FirebaseDatabase.DefaultInstance
+        DatabaseReference unoCountCall = FirebaseDatabase.DefaultInstance
             .GetReference("multigames/" + gameName + "/unoCount");
-        playerCountCall.ValueChanged += HandleUnoCountValueChanged;
+        unoCountCall.ValueChanged += HandleUnoCountValueChanged;
     }
 
     void HandleUnoCountValueChanged(object sender, ValueChangedEventArgs args) {
