@@ -1311,30 +1311,30 @@ public class WinManager : MonoBehaviour
 		switch (winPatternInt)
         {
             // Pick A Pattern accepts any full row, column or diagonal.
-            case 0: // Pick A Pattern
+            case (int)BingoBoardManager.WinPattern.Diag5X5UpperRight: // Pick A Pattern
                 CheckForVerticalWin(cardIndex, daubs);
                 CheckForHorizontalWin(cardIndex, daubs);
                 CheckForDiagonalWin(cardIndex, daubs);
                 break;
-            case 1: // Crazy C
+            case (int)BingoBoardManager.WinPattern.Letter_C: // Crazy C
                 CheckForCrazyCWin1(cardIndex, daubs);
                 CheckForCrazyCWin2(cardIndex, daubs);
                 CheckForCrazyCWin3(cardIndex, daubs);
                 CheckForCrazyCWin4(cardIndex, daubs);
                 break;
-            case 2: // Crazy L
+            case (int)BingoBoardManager.WinPattern.Letter_L: // Crazy L
                 CheckForCrazyLWin1(cardIndex, daubs);
                 CheckForCrazyLWin2(cardIndex, daubs);
                 CheckForCrazyLWin3(cardIndex, daubs);
                 CheckForCrazyLWin4(cardIndex, daubs);
                 break;
-            case 3: // T Attack
+            case (int)BingoBoardManager.WinPattern.Letter_T: // T Attack
                 CheckForTWin(cardIndex, daubs);
                 break;
-            case 4: // Plus Sign
+            case (int)BingoBoardManager.WinPattern.Plus: // Plus Sign
                 CheckForPlusWin(cardIndex, daubs);
                 break;
-            case 5: // Blackout
+            case (int)BingoBoardManager.WinPattern.Blackout: // Blackout
                 CheckForBlackoutWin(daubs);
                 break;
             // Any number outside 0 to 5 checks nothing at all, so no win or uno can be reported
